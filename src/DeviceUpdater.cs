@@ -216,7 +216,7 @@ public class DeviceUpdater : Form
                 {
                     ReceiveTimeout = timeoutValue,
                 };
-                IPAddress[] ipAddress = Dns.GetHostAddresses("smartcharger.update.example");
+                IPAddress[] ipAddress = Dns.GetHostAddresses(Environment.GetEnvironmentVariable("UPDATER_SERVER_HOST") ?? "smartcharger.update.example");
                 client.Connect(new IPEndPoint(ipAddress[0],DeviceUpdater.TCPClient.Port));
                 byte[] input;
 
@@ -478,6 +478,7 @@ public class DeviceUpdater : Form
                             var OLDfirmwareVersionString = lineFW[1];
 
                             OldVersion = Version.Parse(OLDfirmwareVersionString);
+                            OldVersionString = OLDfirmwareVersionString;
                         }
                         break;
                     case UpdaterType.SmartChargerUpdater:
@@ -503,6 +504,7 @@ public class DeviceUpdater : Form
                             var OLDfirmwareVersionString = lineFW[1];
 
                             OldVersion = Version.Parse(OLDfirmwareVersionString);
+                            OldVersionString = OLDfirmwareVersionString;
                         }
                         break;
                 }
@@ -930,7 +932,7 @@ public class DeviceUpdater : Form
     public static bool CheckForInternetConnection()
     {
         Ping myPing = new Ping();
-        String host = "8.8.8.8";
+        String host = Environment.GetEnvironmentVariable("UPDATER_PING_HOST") ?? "8.8.8.8";
         byte[] buffer = new byte[32];
         int timeout = 3000;
         PingOptions pingOptions = new PingOptions();
