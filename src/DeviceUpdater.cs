@@ -1050,12 +1050,12 @@ public class DeviceUpdater : Form
 
     private void button4_Click_1(object sender, EventArgs e)
     {
-
+        UpdateByOpenFile();
     }
 
     private void button5_Click(object sender, EventArgs e)
     {
-
+        SaveUUIDtoFile();
     }
 
     private string GetUpdateParameter()
@@ -1098,6 +1098,8 @@ public class DeviceUpdater : Form
             this.label5 = new System.Windows.Forms.Label();
             this.tableLayoutPanel2 = new System.Windows.Forms.TableLayoutPanel();
             this.button3 = new System.Windows.Forms.Button();
+            this.button4 = new System.Windows.Forms.Button();
+            this.button5 = new System.Windows.Forms.Button();
             this.progressBar1 = new System.Windows.Forms.ProgressBar();
             this.toolStripContainer1.ContentPanel.SuspendLayout();
             this.toolStripContainer1.SuspendLayout();
@@ -1257,6 +1259,8 @@ public class DeviceUpdater : Form
             this.tableLayoutPanel2.Controls.Add(this.button3, 0, 0);
             this.tableLayoutPanel2.Controls.Add(this.button1, 0, 1);
             this.tableLayoutPanel2.Controls.Add(this.button2, 0, 2);
+            this.tableLayoutPanel2.Controls.Add(this.button4, 0, 3);
+            this.tableLayoutPanel2.Controls.Add(this.button5, 0, 4);
             this.tableLayoutPanel2.Location = new System.Drawing.Point(424, 3);
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
             this.tableLayoutPanel2.RowCount = 5;
@@ -1280,6 +1284,30 @@ public class DeviceUpdater : Form
             this.button3.Text = "Connect";
             this.button3.UseVisualStyleBackColor = true;
             this.button3.Click += new System.EventHandler(this.button3_Click);
+            // 
+            // button4
+            // 
+            this.button4.AutoSize = true;
+            this.button4.Location = new System.Drawing.Point(3, 113);
+            this.button4.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
+            this.button4.Name = "button4";
+            this.button4.Size = new System.Drawing.Size(135, 33);
+            this.button4.TabIndex = 15;
+            this.button4.Text = "Update from File";
+            this.button4.UseVisualStyleBackColor = true;
+            this.button4.Click += new System.EventHandler(this.button4_Click_1);
+            // 
+            // button5
+            // 
+            this.button5.AutoSize = true;
+            this.button5.Location = new System.Drawing.Point(3, 150);
+            this.button5.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
+            this.button5.Name = "button5";
+            this.button5.Size = new System.Drawing.Size(135, 33);
+            this.button5.TabIndex = 16;
+            this.button5.Text = "Save Request";
+            this.button5.UseVisualStyleBackColor = true;
+            this.button5.Click += new System.EventHandler(this.button5_Click);
             // 
             // progressBar1
             // 
@@ -1317,6 +1345,8 @@ public class DeviceUpdater : Form
     private System.Windows.Forms.Button button3;
     private System.Windows.Forms.Button button2;
     private System.Windows.Forms.Button button1;
+    private System.Windows.Forms.Button button4;
+    private System.Windows.Forms.Button button5;
     private System.Windows.Forms.Label label2;
     private System.Windows.Forms.ToolStripContainer toolStripContainer1;
     private System.Windows.Forms.Label label4;

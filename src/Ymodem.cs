@@ -76,7 +76,10 @@ public class Ymodem
                     data[i] = PAD;
                 }
                 result = SendBlock(STX, (byte)(sent / BlockSize + 1), data);
-                NowDownloadProgressEvent?.Invoke((sent + count) * 100 / image.Length, EventArgs.Empty);
+                if (result)
+                {
+                    NowDownloadProgressEvent?.Invoke((sent + count) * 100 / image.Length, EventArgs.Empty);
+                }
             }
             result = result && SendEndOfTransfer() && SendBlock(SOH, 0, new byte[128]);
         }

@@ -55,6 +55,7 @@ public class DeviceStandIn
             byte b = input.Take();
             if (Silent || b == '\r')
             {
+                command.Length = Silent ? 0 : command.Length;
                 continue;
             }
             if (b != '\n')
@@ -155,6 +156,10 @@ public class DeviceStandIn
             {
                 block[got++] = (byte)start;
             }
+            if (Silent)
+            {
+                return;
+            }
             var data = block.Skip(2).Take(block.Length - 4).ToArray();
             int crc = block[block.Length - 2] << 8 | block[block.Length - 1];
             int number = block[0];
@@ -194,13 +199,13 @@ public class DeviceStandIn
 
     private void Send(string text)
     {
-        var bytes = Encoding.ASCII.GetBytes(text + "\r\n");
-        line.Write(bytes, 0, bytes.Length);
+        Write(Encoding.ASCII.GetBytes(text + "\r\n"));
     }
 
-    private void Write(byte b)
+    private void Write(params byte[] bytes)
     {
-        line.WriteByte(b);
+        line.Write(bytes, 0, bytes.Length);
+        line.Flush();
     }
 
     private static int Crc16(byte[] data)

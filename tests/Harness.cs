@@ -49,7 +49,9 @@ public abstract class WindowTests : IDisposable
         var ui = new Thread(program) { IsBackground = true };
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
-        return WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => form.Visible));
+        var window = WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => form.Visible));
+        window.Invoke(new Action(() => { }));
+        return window;
     }
 
     protected static DeviceUpdater Start(params string[] args)
@@ -107,7 +109,7 @@ public abstract class WindowTests : IDisposable
         throw new TimeoutException("The window never got there");
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         foreach (var form in Application.OpenForms.OfType<Form>().Reverse().ToList())
         {

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -14,8 +15,27 @@ public class WindowTest : WindowTests
         Assert.Contains(Port, ((System.Collections.IList)Get<ComboBox>(window, "comboBox1").DataSource).Cast<string>());
         Assert.False(Enabled(window, "button1"));
         Connect(window);
-        Assert.Contains(Port, Text(window, "label5"));
+        WaitFor(() => Text(window, "label5").Contains(Port));
         Assert.True(Enabled(window, "button1"));
+    }
+
+    [Fact]
+    public void PortThatWillNotOpenSaysWhy()
+    {
+        const string missing = "/dev/ttyUSB9";
+        File.WriteAllText(missing, "");
+        try
+        {
+            var window = Start();
+            window.Invoke(new System.Action(() => Get<ComboBox>(window, "comboBox1").SelectedItem = missing));
+            Click(window, "button3");
+            Assert.StartsWith(missing + ": ", Text(window, "label5"));
+            Assert.False(Enabled(window, "button1"));
+        }
+        finally
+        {
+            File.Delete(missing);
+        }
     }
 }
 }
