@@ -1264,7 +1264,7 @@ public class DeviceUpdater : Form
             this.tableLayoutPanel2.Location = new System.Drawing.Point(424, 3);
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
             this.tableLayoutPanel2.RowCount = 5;
-            this.tableLayoutPanel1.SetRowSpan(this.tableLayoutPanel2, 5);
+            this.tableLayoutPanel1.SetRowSpan(this.tableLayoutPanel2, 6);
             this.tableLayoutPanel2.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.tableLayoutPanel2.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.tableLayoutPanel2.RowStyles.Add(new System.Windows.Forms.RowStyle());

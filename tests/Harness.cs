@@ -96,6 +96,19 @@ public abstract class WindowTests : IDisposable
         return text;
     }
 
+    // answers the file dialog that the window shows next with this file
+    protected static void AnswerFileDialog(string file)
+    {
+        var form = WaitFor(() => Application.OpenForms.OfType<Form>().FirstOrDefault(dialog => dialog.GetType().Name == "DialogForm" && dialog.Visible));
+        var owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        Func<string, Control> control = name => (Control)typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        form.Invoke(new Action(() =>
+        {
+            control("fileNameComboBox").Text = file;
+            ((Button)control("openSaveButton")).PerformClick();
+        }));
+    }
+
     protected static T WaitFor<T>(Func<T> found, int seconds = 10)
     {
         for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
