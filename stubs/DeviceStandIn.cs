@@ -23,12 +23,14 @@ public class DeviceStandIn
     public bool Silent;
     public byte[] LastImage;
     private string newVersion;
-    private readonly FileStream line;
+    // one stream each way: a FileStream that one thread reads while another writes repeats what it wrote
+    private readonly FileStream reader, writer;
     private readonly BlockingCollection<byte> input = new BlockingCollection<byte>();
 
     public DeviceStandIn(string path, string kind, string model, string version, string serialNumber, string dateCode, string uuid)
     {
-        line = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+        reader = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+        writer = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
         Kind = kind; Model = model; Version = version; SerialNumber = serialNumber; DateCode = dateCode; Uuid = uuid;
         new Thread(ReadLine) { IsBackground = true }.Start();
         new Thread(Run) { IsBackground = true }.Start();
@@ -38,7 +40,7 @@ public class DeviceStandIn
     {
         var buffer = new byte[4096];
         int count;
-        while ((count = line.Read(buffer, 0, buffer.Length)) > 0)
+        while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
         {
             foreach (var b in buffer.Take(count))
             {
@@ -204,8 +206,8 @@ public class DeviceStandIn
 
     private void Write(params byte[] bytes)
     {
-        line.Write(bytes, 0, bytes.Length);
-        line.Flush();
+        writer.Write(bytes, 0, bytes.Length);
+        writer.Flush();
     }
 
     private static int Crc16(byte[] data)

@@ -28,6 +28,7 @@ public class FileTest : WindowTests
         Click(window, "button4");
         AnswerFileDialog(file);
         Assert.Equal("download successful", AnswerMessageBox());
+        WaitFor(() => Application.OpenForms.Count == 0);
         Assert.Equal(image, Device.LastImage);
         Assert.False(File.Exists(file));
     }

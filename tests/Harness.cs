@@ -43,13 +43,13 @@ public abstract class WindowTests : IDisposable
         Device.LastImage = null;
     }
 
-    // runs a window on its own UI thread, as Program.Main or a calling program does, and returns it once shown
+    // runs a window on its own UI thread, as Program.Main or a calling program does, and returns it once loaded
     protected static DeviceUpdater Run(ThreadStart program)
     {
         var ui = new Thread(program) { IsBackground = true };
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
-        var window = WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => form.Visible));
+        var window = WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => Get<ComboBox>(form, "comboBox1").DataSource != null));
         window.Invoke(new Action(() => { }));
         return window;
     }

@@ -9,6 +9,14 @@ namespace DeviceUpdaterTests
 // Check and Update from the program's start, against the device and update-server stand-ins
 public class UpdateTest : WindowTests
 {
+    private readonly SerialCommunication com = new SerialCommunication();
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        com.closeSerial();
+    }
+
     private static DeviceUpdater Checked(string type, string kind, string model, string version)
     {
         Unit(kind, model, version);
@@ -83,7 +91,7 @@ public class UpdateTest : WindowTests
         Assert.Equal("2.0.0", Device.Version);
     }
 
-    private static DeviceUpdater CallingProgramUpdates(SerialCommunication com)
+    private DeviceUpdater CallingProgramUpdates()
     {
         Unit("SmartCharger", "SC100", "1.0.0");
         com.connect(Port, DeviceUpdater.DeciveBaudRate);
@@ -96,7 +104,7 @@ public class UpdateTest : WindowTests
     [Fact]
     public void CallingProgramConfirmsTheUpdate()
     {
-        var window = CallingProgramUpdates(new SerialCommunication());
+        var window = CallingProgramUpdates();
         Click(window, "button2");
         Assert.Equal("download successful", AnswerMessageBox());
         WaitFor(() => Application.OpenForms.Count == 0);
@@ -109,7 +117,7 @@ public class UpdateTest : WindowTests
     {
         var firmware = Path.Combine(Firmware, "SC100");
         var good = File.ReadAllBytes(firmware);
-        var window = CallingProgramUpdates(new SerialCommunication());
+        var window = CallingProgramUpdates();
         File.WriteAllText(firmware, "not an image");
         try
         {
