@@ -55,25 +55,26 @@ public class DeviceStandIn
         while (true)
         {
             byte b = input.Take();
-            if (Silent || b == '\r')
+            if (Silent)
             {
-                command.Length = Silent ? 0 : command.Length;
-                continue;
+                command.Clear();
             }
-            if (b != '\n')
+            else if (b == '\n')
+            {
+                if (Bootloader)
+                {
+                    AnswerBootloader(command.ToString());
+                }
+                else
+                {
+                    AnswerApplication(command.ToString());
+                }
+                command.Clear();
+            }
+            else if (b != '\r')
             {
                 command.Append((char)b);
-                continue;
             }
-            if (Bootloader)
-            {
-                AnswerBootloader(command.ToString());
-            }
-            else
-            {
-                AnswerApplication(command.ToString());
-            }
-            command.Clear();
         }
     }
 
