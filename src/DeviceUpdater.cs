@@ -210,9 +210,10 @@ public class DeviceUpdater : Form
         }
         void ClientThreadStart()
         {
+            Socket client = null;
             try
             {
-                Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
+                client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
                 {
                     ReceiveTimeout = timeoutValue,
                 };
@@ -241,11 +242,11 @@ public class DeviceUpdater : Form
                                .CopyTo(input, bytesCopied);
 
                         bytesCopied += numOfBytesReceived;
-                        if (timeoutReceive == 0)
+                        if (timeoutReceive == 0 && bytesCopied < length)
                         {
                             client.Close();
                             timeout = true;
-                            break;
+                            return;
                         }
                         Task.Delay(1000).Wait();
                         timeoutReceive--;
@@ -259,7 +260,7 @@ public class DeviceUpdater : Form
                 client.Close();
                 if(fileTransferRequest)
                 {
-                    replyFile = input;
+                    replyFile = input.Length > 0 ? input : null;
                 }
                 else
                 {
@@ -269,6 +270,7 @@ public class DeviceUpdater : Form
             }
             catch 
             {
+                client?.Close();
                 timeout = true;
             }
         }
@@ -636,7 +638,7 @@ public class DeviceUpdater : Form
         }
         catch (Exception ex)
         {
-
+            WriteTextEnable(button1, true);
         }
     }
     private void UpdateExecute(UpdaterType updaterType)
@@ -815,6 +817,9 @@ public class DeviceUpdater : Form
                 {
                     WriteTextSafe(label1, "Error, Try Again");
                 }
+                WriteTextEnable(button1, true);
+                WriteTextEnable(button3, true);
+                WriteTextEnable(comboBox1, true);
 
 
             }
@@ -937,6 +942,7 @@ public class DeviceUpdater : Form
         int timeout = 3000;
         PingOptions pingOptions = new PingOptions();
         PingReply reply = myPing.Send(host, timeout, buffer, pingOptions);
+        myPing.Dispose();
         
         if(reply.Status == IPStatus.Success)
         {

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using ApplicationUpdater;
 using Xunit;
@@ -89,6 +93,39 @@ public class UpdateTest : WindowTests
         Assert.True(window.UpdateSuccess);
         Assert.Equal(File.ReadAllBytes(Path.Combine(Firmware, "EVD400")), Device.LastImage);
         Assert.Equal("2.0.0", Device.Version);
+    }
+
+    // a server that sends the image's length, then only part of it (or nothing), and closes
+    [Theory]
+    [InlineData("1000", 10)]
+    [InlineData("", 0)]
+    public void UpdateFlashesNothingWhenTheServerClosesEarly(string length, int sent)
+    {
+        var window = Checked("EvDynoUpdater", "EvDyno", "EVD400", "1.0.0");
+        var server = new TcpListener(IPAddress.Parse("127.0.0.3"), 33501);
+        server.Start();
+        new Thread(() =>
+        {
+            using (var client = server.AcceptTcpClient())
+            {
+                new StreamReader(client.GetStream()).ReadLine();
+                var reply = new byte[128 + sent];
+                Encoding.ASCII.GetBytes(length).CopyTo(reply, 0);
+                client.GetStream().Write(reply, 0, length == "" ? 0 : reply.Length);
+            }
+        }) { IsBackground = true }.Start();
+        Environment.SetEnvironmentVariable("UPDATER_SERVER_HOST", "127.0.0.3");
+        try
+        {
+            Click(window, "button2");
+            Assert.Equal("Update Error", Text(window, "label1"));
+            Assert.Null(Device.LastImage);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UPDATER_SERVER_HOST", "127.0.0.1");
+            server.Stop();
+        }
     }
 
     private DeviceUpdater CallingProgramUpdates()
