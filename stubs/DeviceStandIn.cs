@@ -172,10 +172,10 @@ public class DeviceStandIn
             }
             else if (endings == 2)
             {
-                Write(ACK);
                 LastImage = image.ToArray().Take(size).ToArray();
                 var firstLine = Encoding.ASCII.GetString(LastImage).Split('\n')[0].TrimEnd('\r');
                 newVersion = firstLine.StartsWith("FW ") ? firstLine.Substring(3) : null;
+                Write(ACK);
                 Send(newVersion != null ? "Update OK" : "Update failed");
                 return;
             }

@@ -49,7 +49,7 @@ public abstract class WindowTests : IDisposable
         var ui = new Thread(program) { IsBackground = true };
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
-        var window = WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => Get<ComboBox>(form, "comboBox1").DataSource != null));
+        var window = WaitFor(() => Application.OpenForms.OfType<DeviceUpdater>().FirstOrDefault(form => Get<ComboBox>(form, "comboBox1").DataSource != null), 60);
         window.Invoke(new Action(() => { }));
         return window;
     }
@@ -77,8 +77,9 @@ public abstract class WindowTests : IDisposable
     // clicks and returns once the click is handled or waits on a dialog
     protected static void Click(DeviceUpdater window, string name)
     {
-        window.BeginInvoke(new Action(() => Get<Button>(window, name).PerformClick()));
-        window.Invoke(new Action(() => { }));
+        var handled = false;
+        window.BeginInvoke(new Action(() => { Get<Button>(window, name).PerformClick(); handled = true; }));
+        WaitFor(() => handled || Application.OpenForms.OfType<Form>().Any(form => !(form is DeviceUpdater) && form.Visible), 60);
     }
 
     protected static void Connect(DeviceUpdater window)
