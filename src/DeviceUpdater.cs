@@ -20,7 +20,7 @@ namespace ApplicationUpdater
 {
 public class DeviceUpdater : Form
 {
-    public static int DeciveBaudRate { get; set; } = 57600;
+    public static int DeviceBaudRate { get; set; } = 57600;
     public static int BootloaderBaudRate { get; set; } = 115200;
     private string filepath;
     private delegate void DownloadFinish(bool finish);
@@ -79,7 +79,7 @@ public class DeviceUpdater : Form
             string existing = "";
             if (serialCommunication.SerialClientHandler == null || !serialCommunication.SerialClientHandler.IsOpen)
             {
-                serialCommunication.TryConnectSerial(DeciveBaudRate, 1, StopBits.One, Parity.None, 8);
+                serialCommunication.TryConnectSerial(DeviceBaudRate, 1, StopBits.One, Parity.None, 8);
             }
             try
             {
@@ -394,7 +394,7 @@ public class DeviceUpdater : Form
         SerialPort client = new SerialPort(portName);
         if (!client.IsOpen)
         {
-            client.BaudRate = DeciveBaudRate;
+            client.BaudRate = DeviceBaudRate;
             client?.Open();
         }
 
@@ -414,7 +414,7 @@ public class DeviceUpdater : Form
             serialCommunication.SerialClientHandler.NewLine = "\r\n";
             if (!serialCommunication.SerialClientHandler.IsOpen)
             {
-                serialCommunication.TryConnectSerial(DeciveBaudRate, 1, StopBits.One, Parity.None, 8);
+                serialCommunication.TryConnectSerial(DeviceBaudRate, 1, StopBits.One, Parity.None, 8);
             }
             WriteTextSafe(label6, $"Model   : ");
             WriteTextSafe(label2, $"UUID    : ");
@@ -435,7 +435,7 @@ public class DeviceUpdater : Form
                     serialCommunication.WriteCommandTimeout("2", 1000, 500);
                 }
                 catch { }
-                serialCommunication.TryConnectSerial(DeciveBaudRate, 1, StopBits.One, Parity.None, 8);
+                serialCommunication.TryConnectSerial(DeviceBaudRate, 1, StopBits.One, Parity.None, 8);
                 switch (updaterType)
                 {
                     case UpdaterType.EcuUpdater:
@@ -790,7 +790,7 @@ public class DeviceUpdater : Form
                 {
                     PortName = serialCommunication.BluetoothGetCOMonly(comboBox1.SelectedItem.ToString()),
                     BaudRate = BootloaderBaudRate,
-                    DeviceBaudRate = DeciveBaudRate,
+                    DeviceBaudRate = DeviceUpdater.DeviceBaudRate,
                     FileName = "update",
                     streamdata = true,
                     Memory = new MemoryStream(filestream),
@@ -848,7 +848,7 @@ public class DeviceUpdater : Form
                     Path = filename,
                     PortName = serialCommunication.BluetoothGetCOMonly(comboBox1.SelectedItem.ToString()),
                     BaudRate = BootloaderBaudRate,
-                    DeviceBaudRate = DeciveBaudRate,
+                    DeviceBaudRate = DeviceUpdater.DeviceBaudRate,
                     FileName = Path.GetFileName(filename)
                 };
             }
@@ -1027,7 +1027,7 @@ public class DeviceUpdater : Form
     {
         if (comboBox1.SelectedItem != null)
         {
-            serialCommunication.connect(comboBox1.SelectedItem.ToString(), DeciveBaudRate);
+            serialCommunication.connect(comboBox1.SelectedItem.ToString(), DeviceBaudRate);
             if (serialCommunication.SerialClientHandler.IsOpen)
             {
                 button1.Enabled = true;

@@ -17,7 +17,7 @@ public class LineTest : WindowTests
     public LineTest()
     {
         Unit("SmartCharger", "SC100", "1.0.0");
-        com.connect(Port, DeviceUpdater.DeciveBaudRate);
+        com.connect(Port, DeviceUpdater.DeviceBaudRate);
     }
 
     public override void Dispose()
@@ -29,7 +29,7 @@ public class LineTest : WindowTests
     {
         var ymodem = new Ymodem.Ymodem
         {
-            PortName = Port, BaudRate = DeviceUpdater.BootloaderBaudRate, DeviceBaudRate = DeviceUpdater.DeciveBaudRate,
+            PortName = Port, BaudRate = DeviceUpdater.BootloaderBaudRate, DeviceBaudRate = DeviceUpdater.DeviceBaudRate,
             FileName = "update", streamdata = true, Memory = new MemoryStream(image), SerialPort = com.SerialClientHandler,
         };
         ymodem.NowDownloadProgressEvent += (sender, e) => progress = (int)sender;

@@ -131,7 +131,7 @@ public class UpdateTest : WindowTests
     private DeviceUpdater CallingProgramUpdates()
     {
         Unit("SmartCharger", "SC100", "1.0.0");
-        com.connect(Port, DeviceUpdater.DeciveBaudRate);
+        com.connect(Port, DeviceUpdater.DeviceBaudRate);
         DeviceUpdater updater = null;
         var window = Run(() => (updater = new DeviceUpdater(com, DeviceUpdater.UpdaterType.SmartChargerUpdater)).ShowDialog());
         Click(window, "button1");
