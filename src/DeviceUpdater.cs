@@ -334,18 +334,18 @@ public class DeviceUpdater : Form
             return plaintext;
         }
     }
-    private void WriteTextEnable(Control control, bool text)
+    private void WriteTextEnable(Control control, bool enabled)
     {
         if (control.InvokeRequired)
         {
             this.Invoke(new Action(() =>
             {
-                control.Enabled = text;
+                control.Enabled = enabled;
             }));
         }
         else
         {
-            control.Enabled = text;
+            control.Enabled = enabled;
         }
     }
     private void WriteTextSafe(Label control, string text)
@@ -1047,7 +1047,7 @@ public class DeviceUpdater : Form
      
     }
 
-    private void button1_ClickAsync(object sender, EventArgs e)
+    private void button1_Click(object sender, EventArgs e)
     {
         CheckUpdate(updaterType);
         
@@ -1135,7 +1135,7 @@ public class DeviceUpdater : Form
             this.button1.TabIndex = 9;
             this.button1.Text = "Check";
             this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_ClickAsync);
+            this.button1.Click += new System.EventHandler(this.button1_Click);
             // 
             // label2
             // 
