@@ -53,7 +53,7 @@ public class DeviceUpdater : Form
     {
         serialCommunication = com;
         this.InitializeComponent();
-        this.Load += OnLoad; ;
+        this.Load += OnLoad;
         this.FormClosing += OnClosed;
 
     }
@@ -218,7 +218,7 @@ public class DeviceUpdater : Form
                     ReceiveTimeout = timeoutValue,
                 };
                 IPAddress[] ipAddress = Dns.GetHostAddresses(Environment.GetEnvironmentVariable("UPDATER_SERVER_HOST") ?? "smartcharger.update.example");
-                client.Connect(new IPEndPoint(ipAddress[0],DeviceUpdater.TCPClient.Port));
+                client.Connect(new IPEndPoint(ipAddress[0],Port));
                 byte[] input;
 
                 client.Send(System.Text.Encoding.ASCII.GetBytes(m_fileName));
@@ -226,11 +226,11 @@ public class DeviceUpdater : Form
                 timeoutReceive = timeoutValue / 1000;
                 if (fileTransferRequest)
                 {  
-                    input = new byte[(int)length];
+                    input = new byte[length];
                     client.Receive(input);
                     length = DeviceUpdater.IntFromDecimalAscii(DeviceUpdater.TrimEnd(input));
                     var received = new byte[length];
-                    input = new byte[(int)length];
+                    input = new byte[length];
                     int bytesCopied = 0;
                     while (bytesCopied < length)
                     {
@@ -254,7 +254,7 @@ public class DeviceUpdater : Form
                 }
                 else
                 {
-                    input = new byte[(int)length];
+                    input = new byte[length];
                     client.Receive(input);
                 }
                 client.Close();
@@ -446,8 +446,7 @@ public class DeviceUpdater : Form
                             WriteTextSafe(label6, $"Model   : {replyArgs[1]}" + newLine + $"{replyArgs[2]}" + newLine + $"{replyArgs[3]}");
                             parameterUpdate = $"ModelECU;{replyArgs[1]};{replyArgs[2]};{replyArgs[3]}";
                             var lineFW = replyArgs[3].Trim().Split(new char[] { ' ', '\r', '\n' });
-                            var OLDfirmwareVersionString = lineFW[1];
-                            OldVersionString = OLDfirmwareVersionString;
+                            OldVersionString = lineFW[1];
                             
                         }
                         break;
@@ -477,10 +476,10 @@ public class DeviceUpdater : Form
                             WriteTextSafe(label6, $"Model   : {dynReplyArgs[1]} {dynReplyArgs[2]}");
                             parameterUpdate = $"ModelDyno;{dynReplyArgs[1]};{dynReplyArgs[2]};";
                             var lineFW = dynReplyArgs[2].Trim().Split(new char[] { ' ', '\r', '\n' });
-                            var OLDfirmwareVersionString = lineFW[1];
+                            var oldFirmwareVersion = lineFW[1];
 
-                            OldVersion = Version.Parse(OLDfirmwareVersionString);
-                            OldVersionString = OLDfirmwareVersionString;
+                            OldVersion = Version.Parse(oldFirmwareVersion);
+                            OldVersionString = oldFirmwareVersion;
                         }
                         break;
                     case UpdaterType.SmartChargerUpdater:
@@ -490,9 +489,7 @@ public class DeviceUpdater : Form
                             WriteTextSafe(label6, $"Model   : {replyArgs[1]} {replyArgs[2]}");
                             parameterUpdate = $"Model;{replyArgs[1]};{replyArgs[2]};";
                             var lineFW = replyArgs[2].Trim().Split(new char[] { ' ', '\r', '\n' });
-                            var OLDfirmwareVersionString = lineFW[1];
-
-                            OldVersion = Version.Parse(OLDfirmwareVersionString);
+                            OldVersion = Version.Parse(lineFW[1]);
                         }
                         break;
                     case UpdaterType.EvDynoUpdater:
@@ -503,10 +500,10 @@ public class DeviceUpdater : Form
                             WriteTextSafe(label6, $"Model   : {replyArgs[1]} {replyArgs[2]}");
                             parameterUpdate = $"ModelDyno;{replyArgs[1]};{replyArgs[2]};";
                             var lineFW = replyArgs[2].Trim().Split(new char[] { ' ', '\r', '\n' });
-                            var OLDfirmwareVersionString = lineFW[1];
+                            var oldFirmwareVersion = lineFW[1];
 
-                            OldVersion = Version.Parse(OLDfirmwareVersionString);
-                            OldVersionString = OLDfirmwareVersionString;
+                            OldVersion = Version.Parse(oldFirmwareVersion);
+                            OldVersionString = oldFirmwareVersion;
                         }
                         break;
                 }
@@ -560,10 +557,8 @@ public class DeviceUpdater : Form
             }
             catch (Exception ex)
             {
-                {
-                    WriteTextSafe(label6, $"Model   : Error");
-                    WriteTextSafe(label2, $"UUID    : Error");
-                }
+                WriteTextSafe(label6, $"Model   : Error");
+                WriteTextSafe(label2, $"UUID    : Error");
             }
             // continue if device back at COM port
             try
